@@ -273,16 +273,32 @@ namespace ProcInfo
 			if (PIP.bStartInfo == true)
 			{
 				// start info
-				PI.StartInfo.Arguments = P.StartInfo.Arguments;
-				PI.StartInfo.Domain = P.StartInfo.Domain;
-				PI.StartInfo.FileName = P.StartInfo.FileName;
-				PI.StartInfo.UserName = P.StartInfo.UserName;
-				PI.StartInfo.Verb = P.StartInfo.Verb;
-				PI.StartInfo.WorkDir = P.StartInfo.WorkingDirectory;
-				PI.StartInfo.NoWindow = P.StartInfo.CreateNoWindow;
-				PI.StartInfo.LoadUserProfile = P.StartInfo.LoadUserProfile;
-				PI.StartInfo.UseShellExecute = P.StartInfo.UseShellExecute;
-				PI.StartInfo.WindowStyle = P.StartInfo.WindowStyle.ToString();
+				try
+				{
+					PI.StartInfo.Arguments = P.StartInfo.Arguments;
+					PI.StartInfo.Domain = P.StartInfo.Domain;
+					PI.StartInfo.FileName = P.StartInfo.FileName;
+					PI.StartInfo.UserName = P.StartInfo.UserName;
+					PI.StartInfo.Verb = P.StartInfo.Verb;
+					PI.StartInfo.WorkDir = P.StartInfo.WorkingDirectory;
+					PI.StartInfo.NoWindow = P.StartInfo.CreateNoWindow;
+					PI.StartInfo.LoadUserProfile = P.StartInfo.LoadUserProfile;
+					PI.StartInfo.UseShellExecute = P.StartInfo.UseShellExecute;
+					PI.StartInfo.WindowStyle = P.StartInfo.WindowStyle.ToString();
+				}
+				catch
+				{
+					PI.StartInfo.Arguments = "";
+					PI.StartInfo.Domain = "";
+					PI.StartInfo.FileName = "";
+					PI.StartInfo.UserName = "";
+					PI.StartInfo.Verb = "";
+					PI.StartInfo.WorkDir = "";
+					PI.StartInfo.WindowStyle = "";
+					PI.StartInfo.NoWindow = false;
+					PI.StartInfo.LoadUserProfile = false;
+					PI.StartInfo.UseShellExecute = false;
+				}
 			} // start info
 
 			if ((!PIP.bRemote) && (PIP.bModules == true))

@@ -97,6 +97,16 @@ namespace ProcInfo.Tests
 		}
 
 		[Fact]
+		public void StartInfoAndDefaultSummary()
+		{
+			Assert.Contains("  Start information:\n    No window:         False\n", Run("/p", Sleep.Id.ToString(), "/si"));
+			string sOut = Run("/p", Sleep.Id.ToString(), "/d");
+			Assert.Contains($"sleep\n  Process-Id: {Sleep.Id}\n", sOut);
+			Assert.Contains("  Threads: 1\n", sOut);
+			Assert.Contains("  Process memory:\n", sOut);
+		}
+
+		[Fact]
 		public void OptionsTakeAnyPrefixAndCaseAndTheNextNonOptionValue()
 		{
 			Assert.Equal($"sleep ({Sleep.Id})\n", Run("-H", "-S", ".", "--P", "--I", Sleep.Id.ToString()));
