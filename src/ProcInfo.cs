@@ -317,25 +317,32 @@ namespace ProcInfo
 						PI.Modules[im].VersionInfoAvail = false;
 						if (PIP.bVerInfo == true)
 						{
-							PI.Modules[im].VersionInfo = M[im].FileVersionInfo;
-							if ((PI.Modules[im].VersionInfo.FileVersion != null) &&
-								(PI.Modules[im].VersionInfo.ProductVersion != null) &&
-								(PI.Modules[im].VersionInfo.ProductName != null))
+							try
 							{
-								PI.Modules[im].VersionInfoOptStr = "";
-								if (PI.Modules[im].VersionInfo.IsDebug == true)
-									PI.Modules[im].VersionInfoOptStr += "Debug, ";
-								if (PI.Modules[im].VersionInfo.IsPatched == true)
-									PI.Modules[im].VersionInfoOptStr += "Patched, ";
-								if (PI.Modules[im].VersionInfo.IsPreRelease == true)
-									PI.Modules[im].VersionInfoOptStr += "PreRelease, ";
-								if (PI.Modules[im].VersionInfo.IsPrivateBuild == true)
-									PI.Modules[im].VersionInfoOptStr += "PrivateBuild, ";
-								if (PI.Modules[im].VersionInfo.IsSpecialBuild == true)
-									PI.Modules[im].VersionInfoOptStr += "SpecialBuild, ";
-								if (PI.Modules[im].VersionInfoOptStr.Length > 2)
-									PI.Modules[im].VersionInfoOptStr = PI.Modules[im].VersionInfoOptStr.Remove(PI.Modules[im].VersionInfoOptStr.Length - 2, 2);
-								PI.Modules[im].VersionInfoAvail = true;
+								PI.Modules[im].VersionInfo = M[im].FileVersionInfo;
+								if ((PI.Modules[im].VersionInfo.FileVersion != null) &&
+									(PI.Modules[im].VersionInfo.ProductVersion != null) &&
+									(PI.Modules[im].VersionInfo.ProductName != null))
+								{
+									PI.Modules[im].VersionInfoOptStr = "";
+									if (PI.Modules[im].VersionInfo.IsDebug == true)
+										PI.Modules[im].VersionInfoOptStr += "Debug, ";
+									if (PI.Modules[im].VersionInfo.IsPatched == true)
+										PI.Modules[im].VersionInfoOptStr += "Patched, ";
+									if (PI.Modules[im].VersionInfo.IsPreRelease == true)
+										PI.Modules[im].VersionInfoOptStr += "PreRelease, ";
+									if (PI.Modules[im].VersionInfo.IsPrivateBuild == true)
+										PI.Modules[im].VersionInfoOptStr += "PrivateBuild, ";
+									if (PI.Modules[im].VersionInfo.IsSpecialBuild == true)
+										PI.Modules[im].VersionInfoOptStr += "SpecialBuild, ";
+									if (PI.Modules[im].VersionInfoOptStr.Length > 2)
+										PI.Modules[im].VersionInfoOptStr = PI.Modules[im].VersionInfoOptStr.Remove(PI.Modules[im].VersionInfoOptStr.Length - 2, 2);
+									PI.Modules[im].VersionInfoAvail = true;
+								}
+							}
+							catch
+							{
+								PI.Modules[im].VersionInfoAvail = false;
 							}
 						}
 						try

@@ -107,6 +107,21 @@ namespace ProcInfo.Tests
 		}
 
 		[Fact]
+		public void ModulesWithVersionInfo()
+		{
+			Assert.Contains("    Module name: libc.so.6\n", Run("/p", Sleep.Id.ToString(), "/m", "/vi"));
+			Assert.Matches(@"      Version information:\n        Product name:    \S", Run("/p", Environment.ProcessId.ToString(), "/m", "/vi"));
+		}
+
+		[Fact]
+		public void AllShowsEverySection()
+		{
+			string sOut = Run("/p", Sleep.Id.ToString(), "/a");
+			foreach (string s in new[] { "  Start information:\n", "    Module name: libc.so.6\n", "    Threads:   1\n", "  Process memory:\n", "  Process times:\n" })
+				Assert.Contains(s, sOut);
+		}
+
+		[Fact]
 		public void OptionsTakeAnyPrefixAndCaseAndTheNextNonOptionValue()
 		{
 			Assert.Equal($"sleep ({Sleep.Id})\n", Run("-H", "-S", ".", "--P", "--I", Sleep.Id.ToString()));
