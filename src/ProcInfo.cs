@@ -45,8 +45,8 @@ namespace ProcInfo
 			public bool VersionInfoAvail;
 			public FileVersionInfo VersionInfo;
 			public string VersionInfoOptStr;
-			public int BaseAddress;
-			public int EntryPointAddress;
+			public long BaseAddress;
+			public long EntryPointAddress;
 			public BKBMB MemorySize;
 		}
 		private struct ProcItem
@@ -81,7 +81,7 @@ namespace ProcInfo
 			public bool MainModuleAvail;
 			public string MainModuleModuleName;
 			public string MainModuleFileName;
-			public int MainModuleBaseAddress;
+			public long MainModuleBaseAddress;
 			public int ModuleCount;
 			public ProcModules[] Modules;
 		}
@@ -192,7 +192,7 @@ namespace ProcInfo
 					PI.MainModuleFileName = P.MainModule.FileName;
 					try
 					{
-						PI.MainModuleBaseAddress = P.MainModule.BaseAddress.ToInt32();
+						PI.MainModuleBaseAddress = P.MainModule.BaseAddress.ToInt64();
 					}
 					catch
 					{
@@ -347,7 +347,7 @@ namespace ProcInfo
 						}
 						try
 						{
-							PI.Modules[im].BaseAddress = M[im].BaseAddress.ToInt32();
+							PI.Modules[im].BaseAddress = M[im].BaseAddress.ToInt64();
 						}
 						catch
 						{
@@ -355,7 +355,7 @@ namespace ProcInfo
 						}
 						try
 						{
-							PI.Modules[im].EntryPointAddress = M[im].EntryPointAddress.ToInt32();
+							PI.Modules[im].EntryPointAddress = M[im].EntryPointAddress.ToInt64();
 						}
 						catch
 						{

@@ -114,6 +114,15 @@ namespace ProcInfo.Tests
 		}
 
 		[Fact]
+		public void MainModuleAndBaseAddresses()
+		{
+			Assert.Matches(@"  Main module:\n    Module Name:  sleep\n    Filename:     /usr/bin/sleep\n    Base address: [1-9]", Run("/p", Sleep.Id.ToString(), "/oi"));
+			string sOut = Run("/p", Sleep.Id.ToString(), "/m");
+			Assert.Contains("Base address:        ", sOut);
+			Assert.DoesNotContain("Base address:        -1 ", sOut);
+		}
+
+		[Fact]
 		public void AllShowsEverySection()
 		{
 			string sOut = Run("/p", Sleep.Id.ToString(), "/a");
