@@ -145,7 +145,14 @@ namespace ProcInfo
 			else
 				PI.Responding = true;
 			PI.BasePriority = P.BasePriority;
-			PI.HandleCount = P.HandleCount;
+			try
+			{
+				PI.HandleCount = P.HandleCount;
+			}
+			catch
+			{
+				PI.HandleCount = -1;
+			}
 			if (PIP.bMisc == true)
 			{
 				// misc process info
