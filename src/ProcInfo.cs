@@ -31,7 +31,7 @@ namespace ProcInfo
 			public int CurrentPriority;
 			public bool PriorityBoostEnabled;
 			public int PriorityLevel;
-			public uint StartAddress;
+			public long StartAddress;
 			public DateTime StartTime;
 			public TimeSpan PrivilegedProcessorTime;
 			public TimeSpan TotalProcessorTime;
@@ -402,7 +402,7 @@ namespace ProcInfo
 							PI.Threads[im].PriorityLevel = (int)T[im].PriorityLevel;
 						try
 						{
-							PI.Threads[im].StartAddress = (uint)T[im].StartAddress.ToInt32();
+							PI.Threads[im].StartAddress = T[im].StartAddress.ToInt64();
 						}
 						catch
 						{
