@@ -693,8 +693,6 @@ namespace ProcInfo
 			ProcItemNameCmp = new ProcItemNameComparerClass();
 			System.Collections.IComparer ProcItemIdCmp;
 			ProcItemIdCmp = new ProcItemIdComparerClass();
-			System.Collections.IComparer ProcItemModuleNameCmp;
-			ProcItemModuleNameCmp = new ProcItemModuleNameComparerClass();
 			if (PIP.bSortByName == true)
 				Array.Sort(ProcItemList, ProcItemNameCmp);
 			else
@@ -708,12 +706,8 @@ namespace ProcInfo
 		}
 		private static void ShowDefaultProcList(ProcInfoParams PIP, ProcItem[] ProcItemList)
 		{
-			System.Collections.IComparer ProcItemNameCmp;
-			ProcItemNameCmp = new ProcItemNameComparerClass();
 			System.Collections.IComparer ProcItemIdCmp;
 			ProcItemIdCmp = new ProcItemIdComparerClass();
-			System.Collections.IComparer ProcItemModuleNameCmp;
-			ProcItemModuleNameCmp = new ProcItemModuleNameComparerClass();
 			Array.Sort(ProcItemList, ProcItemIdCmp);
 			for (int ip = 0; ip < ProcItemList.Length; ip++)
 			{
@@ -762,8 +756,6 @@ namespace ProcInfo
 			ProcItemNameCmp = new ProcItemNameComparerClass();
 			System.Collections.IComparer ProcItemIdCmp;
 			ProcItemIdCmp = new ProcItemIdComparerClass();
-			System.Collections.IComparer ProcItemModuleNameCmp;
-			ProcItemModuleNameCmp = new ProcItemModuleNameComparerClass();
 			if (PIP.bSortByName == true)
 				Array.Sort(ProcItemList, ProcItemNameCmp);
 			else
