@@ -225,7 +225,7 @@ namespace ProcInfo
 				}
 				catch
 				{
-					PI.StartTime = DateTime.FromBinary((long)1);
+					PI.StartTime = DateTime.FromBinary(1);
 				}
 				try
 				{
@@ -416,7 +416,7 @@ namespace ProcInfo
 							}
 							catch
 							{
-								PI.Threads[im].StartTime = DateTime.FromBinary((long)1);
+								PI.Threads[im].StartTime = DateTime.FromBinary(1);
 							}
 							try
 							{
